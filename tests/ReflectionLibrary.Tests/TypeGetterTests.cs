@@ -13,9 +13,17 @@ namespace ReflectionLibrary.Tests
     {
         public NoDefaultConstructorImpl(int value) { }
     }
+    public abstract class AbstractImpl : IFixture
+    {
+        public AbstractImpl() { }
+    }
 
     public class BaseFixture { }
     public class DerivedFixture : BaseFixture { }
+    public abstract class AbstractDerivedFixture : BaseFixture
+    {
+        public AbstractDerivedFixture() { }
+    }
 
     public interface IWithoutImplementations { }
     public interface IUnregistered { }
@@ -66,13 +74,14 @@ namespace ReflectionLibrary.Tests
         }
 
         [Fact]
-        public void Process_SkipsRegisteredClassItselfAndTypesWithoutPublicParameterlessConstructor()
+        public void Process_SkipsRegisteredClassItselfAbstractTypesAndTypesWithoutPublicParameterlessConstructor()
         {
             List<string> printed = new List<string>();
             ProcessedGetter(NeverAsked, printed);
 
             Assert.Equal(3, printed.Count);
-            Assert.DoesNotContain(printed, line => line.EndsWith(": BaseFixture") || line.EndsWith(": NoDefaultConstructorImpl"));
+            Assert.DoesNotContain(printed, line => line.EndsWith(": BaseFixture") || line.EndsWith(": NoDefaultConstructorImpl")
+                || line.EndsWith(": AbstractImpl") || line.EndsWith(": AbstractDerivedFixture"));
         }
 
         [Fact]
