@@ -140,7 +140,7 @@ namespace ReflectionLibrary
                     // GetInterface matches by name only, so a same-named interface from another
                     // namespace also counts; a type implementing several registered interfaces is
                     // added to each list.
-                    if (type.GetInterface(interfaceName) != null && !type.IsAbstract && ContainsDefaultConstructor(type))
+                    if (type.GetInterface(interfaceName) != null && !type.IsAbstract && !type.ContainsGenericParameters && ContainsDefaultConstructor(type))
                     {
                         findedInterfaceTypes[i].Add(type); // запоминаем найденную реализацию интерфейса
                         // Printing is optional; with no SetPrint call matches are collected
@@ -154,8 +154,9 @@ namespace ReflectionLibrary
                     Type classType = classes[i]; // проходим по списку классов
 
                     // IsSubclassOf excludes the registered class itself, so only derived types are
-                    // collected; abstract types are skipped, as Activator cannot create them.
-                    if (type.IsSubclassOf(classType) && !type.IsAbstract && ContainsDefaultConstructor(type))
+                    // collected; abstract and open generic types are skipped, as Activator cannot
+                    // create them.
+                    if (type.IsSubclassOf(classType) && !type.IsAbstract && !type.ContainsGenericParameters && ContainsDefaultConstructor(type))
                     {
                         findedClassTypes[i].Add(type);
                         print?.Invoke("Найден наследник класса " + classType.Name + ": " + type.Name);

@@ -17,6 +17,7 @@ namespace ReflectionLibrary.Tests
     {
         public AbstractImpl() { }
     }
+    public class GenericImpl<T> : IFixture { }
 
     public class BaseFixture { }
     public class DerivedFixture : BaseFixture { }
@@ -74,14 +75,14 @@ namespace ReflectionLibrary.Tests
         }
 
         [Fact]
-        public void Process_SkipsRegisteredClassItselfAbstractTypesAndTypesWithoutPublicParameterlessConstructor()
+        public void Process_SkipsRegisteredClassItselfAbstractAndOpenGenericTypesAndTypesWithoutPublicParameterlessConstructor()
         {
             List<string> printed = new List<string>();
             ProcessedGetter(NeverAsked, printed);
 
             Assert.Equal(3, printed.Count);
             Assert.DoesNotContain(printed, line => line.EndsWith(": BaseFixture") || line.EndsWith(": NoDefaultConstructorImpl")
-                || line.EndsWith(": AbstractImpl") || line.EndsWith(": AbstractDerivedFixture"));
+                || line.EndsWith(": AbstractImpl") || line.EndsWith(": AbstractDerivedFixture") || line.EndsWith(": GenericImpl`1"));
         }
 
         [Fact]
