@@ -90,11 +90,17 @@ namespace ReflectionLibrary
         }
 
         /// <summary>
-        /// Проверяет, есть ли у типа открытый конструктор без параметров.
+        /// Проверяет, есть ли у типа открытый конструктор без параметров, через который его можно создать.
         /// </summary>
         /// <param name="type"> Определенный тип</param>
         private static bool ContainsDefaultConstructor(Type type)
         {
+            // Activator cannot create abstract or open generic types, whatever their constructors.
+            if (type.IsAbstract || type.ContainsGenericParameters)
+            {
+                return false;
+            }
+
             foreach (ConstructorInfo info in type.GetConstructors())
             {
                 // GetConstructors returns only public instance constructors, so a type with a
@@ -140,7 +146,7 @@ namespace ReflectionLibrary
                     // GetInterface matches by name only, so a same-named interface from another
                     // namespace also counts; a type implementing several registered interfaces is
                     // added to each list.
-                    if (type.GetInterface(interfaceName) != null && !type.IsAbstract && !type.ContainsGenericParameters && ContainsDefaultConstructor(type))
+                    if (type.GetInterface(interfaceName) != null && ContainsDefaultConstructor(type))
                     {
                         findedInterfaceTypes[i].Add(type); // запоминаем найденную реализацию интерфейса
                         // Printing is optional; with no SetPrint call matches are collected
@@ -156,7 +162,7 @@ namespace ReflectionLibrary
                     // IsSubclassOf excludes the registered class itself, so only derived types are
                     // collected; abstract and open generic types are skipped, as Activator cannot
                     // create them.
-                    if (type.IsSubclassOf(classType) && !type.IsAbstract && !type.ContainsGenericParameters && ContainsDefaultConstructor(type))
+                    if (type.IsSubclassOf(classType) && ContainsDefaultConstructor(type))
                     {
                         findedClassTypes[i].Add(type);
                         print?.Invoke("Найден наследник класса " + classType.Name + ": " + type.Name);
