@@ -213,10 +213,9 @@ namespace ReflectionLibrary
                     }
                     else if (val is string)
                     {
-                        string str = (string)val;
                         int i;
 
-                        if (Int32.TryParse(str, out i))
+                        if (Int32.TryParse((string)val, out i))
                         {
                             if (0 <= i && i < list.Count)
                             {
@@ -268,8 +267,7 @@ namespace ReflectionLibrary
                 // arrays are null before that.
                 if (index >= 0 && index < findedInterfaceTypes.Length)
                 {
-                    List<Type> list = findedInterfaceTypes[index];
-                    return CreateInstanceFrom<T>(list);
+                    return CreateInstanceFrom<T>(findedInterfaceTypes[index]);
                 }
 
                 return default(T);
@@ -290,8 +288,7 @@ namespace ReflectionLibrary
 
                 if (index >= 0 && index < findedClassTypes.Length)
                 {
-                    List<Type> list = findedClassTypes[index];
-                    return CreateInstanceFrom<T>(list);
+                    return CreateInstanceFrom<T>(findedClassTypes[index]);
                 }
 
                 return default(T);
